@@ -171,7 +171,9 @@ namespace ECMCommander.UI.Workflow
 
         public void ResetPoints(Point pStart, Point pEnd)
         {
-            // Only the end point is set here. The start point follows Source through its binding.
+            // The start point follows Source through its binding, but that binding updates only
+            // after this change callback, so it is set here too before the midpoint is taken.
+            this.m_geometry.Figures[0].SetCurrentValue(PathFigure.StartPointProperty, pStart);
             this.m_segment2.Point = pEnd;
 
 

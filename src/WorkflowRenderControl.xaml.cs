@@ -183,6 +183,9 @@ namespace ECMCommander.UI.Workflow
             try
             {
                 Arrow ge = new Arrow();
+                // A duplicate or null assoc throws here and is swallowed below, before the arrow
+                // is listed or drawn.
+                edges.Add(assoc, ge);
                 ge.Stroke = Brushes.Black;
                 ge.StrokeThickness = 1;
                 ge.HeadHeight = 5;
@@ -231,10 +234,6 @@ namespace ECMCommander.UI.Workflow
                 // hits the node.
                 Panel.SetZIndex(ge, -1);
                 canvDisplay.Children.Add(ge);
-
-                // A duplicate or null assoc throws here and is swallowed below. The arrow then
-                // stays in m_arrowList and on the canvas.
-                edges.Add(assoc, ge);
             }
             catch (Exception ie)
             {
@@ -277,6 +276,7 @@ namespace ECMCommander.UI.Workflow
                     m_diagram.Nodes.RemoveAssoc(assoc.nodeFrom, assoc.nodeTo, true);
 
                     m_arrowList.Remove(arrow);
+                    edges.Remove(assoc);
                     canvDisplay.Children.Remove(arrow);
 
                     m_focusedArrow = null;
@@ -359,16 +359,17 @@ namespace ECMCommander.UI.Workflow
                     }
 
                     // Nodes must exist before arrows, because each association looks up both ends
-                    // in dic. An unknown Id throws KeyNotFoundException, which is swallowed below
-                    // and leaves the diagram partly built.
+                    // in dic. An association with an unknown Id is skipped, and the rest is built.
                     if (wfDiag.matrix != null)
                     {
                         if (wfDiag.matrix.assocs != null)
                         {
                             foreach (EloixClient.IndexServer.WFNodeAssoc curAssoc in wfDiag.matrix.assocs)
                             {
-                                WorkflowNodeControl sourceCtlNode = dic[curAssoc.nodeFrom];
-                                WorkflowNodeControl targetCtlNode = dic[curAssoc.nodeTo];
+                                WorkflowNodeControl sourceCtlNode;
+                                WorkflowNodeControl targetCtlNode;
+                                if (!dic.TryGetValue(curAssoc.nodeFrom, out sourceCtlNode) || !dic.TryGetValue(curAssoc.nodeTo, out targetCtlNode))
+                                    continue;
 
                                 BuildWFAssocArrow(sourceCtlNode, targetCtlNode, curAssoc);
 
@@ -378,6 +379,8 @@ namespace ECMCommander.UI.Workflow
 
 
 
+                    // Removed first, so that setting another diagram does not add the handler again.
+                    m_dispatcherTimer.Tick -= new EventHandler(dispatcherTimer_Tick);
                     m_dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                     // 50 ms gives the layout a pass before the tick resets node positions.
                     m_dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
