@@ -88,6 +88,7 @@ namespace ECMCommander.UI.Workflow
             InitializeComponent();
             this.MouseMove += new MouseEventHandler(WorkflowRenderControl_MouseMove);
             this.KeyUp += WorkflowRenderControl_KeyUp;
+            m_dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
         }
 
 
@@ -379,9 +380,6 @@ namespace ECMCommander.UI.Workflow
 
 
 
-                    // Removed first, so that setting another diagram does not add the handler again.
-                    m_dispatcherTimer.Tick -= new EventHandler(dispatcherTimer_Tick);
-                    m_dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                     // 50 ms gives the layout a pass before the tick resets node positions.
                     m_dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
                     m_dispatcherTimer.Start();
