@@ -116,7 +116,6 @@ namespace ECMCommander.UI.Workflow
             PathFigure myPathFigure = new PathFigure(new Point(), new LineSegment[] { m_segment2 }, false);
             m_geometry = new PathGeometry(new PathFigure[] { myPathFigure });
             Binding mySourceBinding = new Binding() { Source = this, Path = new PropertyPath(SourceProperty) };
-            Binding myTargetBinding = new Binding() { Source = this, Path = new PropertyPath(DestinationProperty) };
 
             BindingOperations.SetBinding(myPathFigure, PathFigure.StartPointProperty, mySourceBinding);
 

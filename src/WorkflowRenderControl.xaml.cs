@@ -236,9 +236,8 @@ namespace ECMCommander.UI.Workflow
                 Panel.SetZIndex(ge, -1);
                 canvDisplay.Children.Add(ge);
             }
-            catch (Exception ie)
+            catch (Exception)
             {
-                ie.ToString();
             }
         }
 
@@ -255,7 +254,6 @@ namespace ECMCommander.UI.Workflow
 
             ELOWorkflowNode node = this.m_diagram.Nodes.NewNode("New workflow node", null, null, null, null, true, null, null, nodeType, null, null, null);
             node.TypeEnum = nodeType;
-            System.Drawing.Image i = node.IconImage;
             BuildWFNodeControl(node);
          }
 
@@ -356,7 +354,7 @@ namespace ECMCommander.UI.Workflow
 
                     foreach (ELOWorkflowNode node in m_diagram.Nodes)
                     {
-                        WorkflowNodeControl nodeCtl = BuildWFNodeControl(node);
+                        BuildWFNodeControl(node);
                     }
 
                     // Nodes must exist before arrows, because each association looks up both ends

@@ -3,7 +3,6 @@
 // library and its example call.
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using EloixClient.IndexServer;
 using Sysworx.Runtime.Wrappers.ELOIndexServerBS.Objects;
@@ -98,8 +97,6 @@ namespace Sysworx.Runtime.Wrappers.ELOIndexServerBS
     /// </summary>
     public class ELOWorkflowNode
     {
-        Image m_iconImage;
-
         internal ELOWorkflowNode(int id)
         {
             Id = id;
@@ -114,13 +111,5 @@ namespace Sysworx.Runtime.Wrappers.ELOIndexServerBS
         public int PosY { get; set; }
 
         public WorkflowNodeType TypeEnum { get; set; }
-
-        /// <summary>
-        /// A blank placeholder bitmap, made on first use.
-        /// </summary>
-        public Image IconImage
-        {
-            get { return m_iconImage ?? (m_iconImage = new Bitmap(16, 16)); }
-        }
     }
 }
