@@ -41,7 +41,7 @@ namespace ECMCommander.UI.Workflow
             
             m_dispatcherTimer.Stop();
             
-            foreach (WorkflowNodeControl nc in dic.Values)
+            foreach (WorkflowNodeControl nc in m_nodeControls.Values)
             {
                 ELOWorkflowNode node = (ELOWorkflowNode)nc.Tag;
                
@@ -71,10 +71,10 @@ namespace ECMCommander.UI.Workflow
         bool m_readOnly = false;
 
         /// <summary>
-        /// dic is keyed by node Id. edges is keyed by the association object. m_arrowList feeds
-        /// routing-mode changes and arrow highlighting.
+        /// m_nodeControls is keyed by node Id. edges is keyed by the association object.
+        /// m_arrowList feeds routing-mode changes and arrow highlighting.
         /// </summary>
-        Dictionary<int, WorkflowNodeControl> dic = new Dictionary<int, WorkflowNodeControl>();
+        Dictionary<int, WorkflowNodeControl> m_nodeControls = new Dictionary<int, WorkflowNodeControl>();
         Dictionary<WFNodeAssoc, Arrow> edges = new Dictionary<WFNodeAssoc, Arrow>();
         List<Arrow> m_arrowList = new List<Arrow>();
 
@@ -169,7 +169,7 @@ namespace ECMCommander.UI.Workflow
             nodeControl.Tag = node;
             canvDisplay.Children.Add(nodeControl);
             // A duplicate Id throws here, after the control has already been added to the canvas.
-            dic.Add(node.Id, nodeControl);
+            m_nodeControls.Add(node.Id, nodeControl);
             return nodeControl;
         }
 
@@ -183,23 +183,23 @@ namespace ECMCommander.UI.Workflow
         {
             try
             {
-                Arrow ge = new Arrow();
+                Arrow arrow = new Arrow();
                 // A duplicate or null assoc throws here and is swallowed below, before the arrow
                 // is listed or drawn.
-                edges.Add(assoc, ge);
-                ge.Stroke = Brushes.Black;
-                ge.StrokeThickness = 1;
-                ge.HeadHeight = 5;
-                ge.HeadWidth = 10;
-                ge.RoutingMode = this.ConnectionRoutingMode;
-                ge.SourceNode = ctlFrom;
-                ge.DestinationNode = ctlTo;
+                edges.Add(assoc, arrow);
+                arrow.Stroke = Brushes.Black;
+                arrow.StrokeThickness = 1;
+                arrow.HeadHeight = 5;
+                arrow.HeadWidth = 10;
+                arrow.RoutingMode = this.ConnectionRoutingMode;
+                arrow.SourceNode = ctlFrom;
+                arrow.DestinationNode = ctlTo;
                 // Lets the arrow route around every node except its own two ends.
-                ge.ObstacleProvider = GetObstacleRects;
-                ge.MouseLeftButtonUp += new MouseButtonEventHandler(Ge_MouseLeftButtonUp);
-                ge.KeyUp += Ge_KeyUp;
-                ge.Assoc = assoc;
-                m_arrowList.Add(ge);
+                arrow.ObstacleProvider = GetObstacleRects;
+                arrow.MouseLeftButtonUp += new MouseButtonEventHandler(Arrow_MouseLeftButtonUp);
+                arrow.KeyUp += Arrow_KeyUp;
+                arrow.Assoc = assoc;
+                m_arrowList.Add(arrow);
 
                 // Both ends follow the nodes' AnchorPoint, which is refreshed after each layout
                 // pass, so arrows track dragged nodes.
@@ -226,15 +226,15 @@ namespace ECMCommander.UI.Workflow
                     Path = new PropertyPath(WorkflowNodeControl.ActualHeightProperty)
                 };
 
-                BindingOperations.SetBinding(ge, Arrow.SourceProperty, sourceBinding);
-                BindingOperations.SetBinding(ge, Arrow.DestinationProperty, targetBinding);
-                BindingOperations.SetBinding(ge, Arrow.DestinationWidthProperty, targetWidthBinding);
-                BindingOperations.SetBinding(ge, Arrow.DestinationHeightProperty, targetHeightBinding);
+                BindingOperations.SetBinding(arrow, Arrow.SourceProperty, sourceBinding);
+                BindingOperations.SetBinding(arrow, Arrow.DestinationProperty, targetBinding);
+                BindingOperations.SetBinding(arrow, Arrow.DestinationWidthProperty, targetWidthBinding);
+                BindingOperations.SetBinding(arrow, Arrow.DestinationHeightProperty, targetHeightBinding);
 
                 // A ZIndex of -1 draws arrows beneath the nodes, so where they overlap, a click
                 // hits the node.
-                Panel.SetZIndex(ge, -1);
-                canvDisplay.Children.Add(ge);
+                Panel.SetZIndex(arrow, -1);
+                canvDisplay.Children.Add(arrow);
             }
             catch (Exception)
             {
@@ -347,7 +347,7 @@ namespace ECMCommander.UI.Workflow
                 if (m_diagram != null)
                 {
                     EloixClient.IndexServer.WFDiagram wfDiag = m_diagram;
-                    dic = new Dictionary<int, WorkflowNodeControl>();
+                    m_nodeControls = new Dictionary<int, WorkflowNodeControl>();
                     edges = new Dictionary<EloixClient.IndexServer.WFNodeAssoc, Arrow>();
 
                     // nodes
@@ -358,7 +358,8 @@ namespace ECMCommander.UI.Workflow
                     }
 
                     // Nodes must exist before arrows, because each association looks up both ends
-                    // in dic. An association with an unknown Id is skipped, and the rest is built.
+                    // in m_nodeControls. An association with an unknown Id is skipped, and the rest
+                    // is built.
                     if (wfDiag.matrix != null)
                     {
                         if (wfDiag.matrix.assocs != null)
@@ -367,7 +368,7 @@ namespace ECMCommander.UI.Workflow
                             {
                                 WorkflowNodeControl sourceCtlNode;
                                 WorkflowNodeControl targetCtlNode;
-                                if (!dic.TryGetValue(curAssoc.nodeFrom, out sourceCtlNode) || !dic.TryGetValue(curAssoc.nodeTo, out targetCtlNode))
+                                if (!m_nodeControls.TryGetValue(curAssoc.nodeFrom, out sourceCtlNode) || !m_nodeControls.TryGetValue(curAssoc.nodeTo, out targetCtlNode))
                                     continue;
 
                                 BuildWFAssocArrow(sourceCtlNode, targetCtlNode, curAssoc);
@@ -386,7 +387,7 @@ namespace ECMCommander.UI.Workflow
                 else
                 {
                     // With a null diagram, the canvas stays empty.
-                    if (dic != null) dic.Clear();
+                    if (m_nodeControls != null) m_nodeControls.Clear();
                     
                 }
 
@@ -398,7 +399,7 @@ namespace ECMCommander.UI.Workflow
             }
         }
 
-        void Ge_KeyUp(object sender, KeyEventArgs e)
+        void Arrow_KeyUp(object sender, KeyEventArgs e)
         {
 
         }
@@ -407,12 +408,12 @@ namespace ECMCommander.UI.Workflow
         /// The clicked arrow turns red at thickness 2, and all others return to black at thickness
         /// 1. Node focus is then cleared.
         /// </summary>
-        void Ge_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        void Arrow_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Arrow ge = (Arrow)sender;
+            Arrow arrow = (Arrow)sender;
             foreach (Arrow curArrow in m_arrowList)
             {
-                if (!curArrow.Equals(ge))
+                if (!curArrow.Equals(arrow))
                 {
                     curArrow.Stroke = Brushes.Black;
                     curArrow.StrokeThickness = 1;
@@ -426,7 +427,7 @@ namespace ECMCommander.UI.Workflow
 
             }
 
-            m_focusedArrow = ge;
+            m_focusedArrow = arrow;
 
 
             if (m_focusedNodeControl != null)
@@ -544,7 +545,7 @@ namespace ECMCommander.UI.Workflow
         IReadOnlyList<Rect> GetObstacleRects(Arrow arrow)
         {
             var obstacles = new List<Rect>();
-            foreach (var curNodeControl in dic.Values)
+            foreach (var curNodeControl in m_nodeControls.Values)
             {
                 if (curNodeControl == arrow.SourceNode ||
                   curNodeControl == arrow.DestinationNode)
