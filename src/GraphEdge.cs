@@ -28,8 +28,8 @@ namespace ECMCommander.UI.Workflow
         /// Source and Destination share one change callback, so a change to either end redraws the
         /// line.
         /// </summary>
-        public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(Point), typeof(GraphEdge), new FrameworkPropertyMetadata(new Point(), OnDestinationPropertyChanged));
-        public static readonly DependencyProperty DestinationProperty = DependencyProperty.Register("Destination", typeof(Point), typeof(GraphEdge), new FrameworkPropertyMetadata(new Point(), OnDestinationPropertyChanged));
+        public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(Point), typeof(GraphEdge), new FrameworkPropertyMetadata(new Point(), OnEndPointChanged));
+        public static readonly DependencyProperty DestinationProperty = DependencyProperty.Register("Destination", typeof(Point), typeof(GraphEdge), new FrameworkPropertyMetadata(new Point(), OnEndPointChanged));
 
         public double ArrowAngle
         {
@@ -77,9 +77,9 @@ namespace ECMCommander.UI.Workflow
         /// The property that changed supplies its value from e.NewValue, and the other end is read
         /// from its current value.
         /// </summary>
-        static void OnDestinationPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static void OnEndPointChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GraphEdge arrow = (GraphEdge)d;
+            GraphEdge edge = (GraphEdge)d;
             Point point1 = new Point();
             Point point2 = new Point();
 
@@ -87,14 +87,14 @@ namespace ECMCommander.UI.Workflow
             if (e.Property.Equals(GraphEdge.DestinationProperty))
             {
                 point2 = (Point)e.NewValue;
-                point1 = arrow.Source;
+                point1 = edge.Source;
             }
             else
             {
-                point2 = arrow.Destination;
+                point2 = edge.Destination;
                 point1 = (Point)e.NewValue;
             }
-            arrow.ResetPoints(point1, point2);
+            edge.ResetPoints(point1, point2);
         }
 
         LineSegment m_segment1 = null;
@@ -102,7 +102,7 @@ namespace ECMCommander.UI.Workflow
         PathGeometry m_geometry = null;
         PathGeometry m_geometryArrow = null;
 
-        Shape m_arrow = null;
+        Shape m_marker = null;
 
         public GraphEdge()
         {
@@ -185,9 +185,9 @@ namespace ECMCommander.UI.Workflow
                 // (100,40) gives (50,20).
                 m_geometry.GetPointAtFractionLength(0.5, out p, out pt);
                 // The marker is created on the first call and reused afterwards.
-                if (m_arrow == null)
+                if (m_marker == null)
                 {
-                    m_arrow = new Rectangle()
+                    m_marker = new Rectangle()
                     {
                         Width = 5,
                         Height = 5,
@@ -195,11 +195,11 @@ namespace ECMCommander.UI.Workflow
                     };
                     // With Left/Top alignment, the Margin acts as an absolute offset inside the
                     // grid. Subtracting 2.5, half the 5-pixel size, centres the square on p.
-                    m_arrow.HorizontalAlignment = HorizontalAlignment.Left;
-                    m_arrow.VerticalAlignment = VerticalAlignment.Top;
-                    Children.Add(m_arrow);
+                    m_marker.HorizontalAlignment = HorizontalAlignment.Left;
+                    m_marker.VerticalAlignment = VerticalAlignment.Top;
+                    Children.Add(m_marker);
                 }
-                m_arrow.Margin = new Thickness(p.X - 2.5, p.Y - 2.5, 0, 0);
+                m_marker.Margin = new Thickness(p.X - 2.5, p.Y - 2.5, 0, 0);
 
             }
             catch (Exception)
