@@ -242,7 +242,7 @@ namespace ECMCommander.UI.Workflow
         }
 
         /// <summary>
-        /// Add a <see cref="WorkflowNode"/> object from the given <see cref="WorkflowNodeType"/>
+        /// Add a <see cref="ELOWorkflowNode"/> object from the given <see cref="WorkflowNodeType"/>
         /// </summary>
         /// <param name="nodeType">The desired node type, from <see cref="WorkflowNodeType"/></param>
         public void AddWorkflowNode(WorkflowNodeType nodeType)
@@ -250,7 +250,7 @@ namespace ECMCommander.UI.Workflow
             if (ReadOnly)
                 return;
 
-            // create a new node control and it to the control
+            // create a new node control and add it to the control
 
             ELOWorkflowNode node = this.m_diagram.Nodes.NewNode("New workflow node", null, null, null, null, true, null, null, nodeType, null, null, null);
             node.TypeEnum = nodeType;
